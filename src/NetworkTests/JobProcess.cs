@@ -107,7 +107,7 @@ namespace pilot_agent.NetworkTests
                         }
 
                         //Set State to InProcess
-                        if (lstTestJobs[objJobBO.data.msgIdentifier].pState == ProcessingState.Queued)
+                        if (lstTestJobs[objJobBO.data.msgIdentifier].pState == ProcessingState.Pending)
                             lstTestJobs[objJobBO.data.msgIdentifier].pState = ProcessingState.InProcess;
 
                         Thread.Sleep(100);                       

@@ -1,5 +1,9 @@
 using ApplicationLogger;
 using pilot_agent.Model;
+using System;
+using System.IO;
+using System.Net.Sockets;
+using System.Threading.Tasks;
 
 namespace pilot_agent.NetworkTests.STUN_TURN
 {
@@ -21,6 +25,31 @@ namespace pilot_agent.NetworkTests.STUN_TURN
             this.output = output_;
             this.rtt = rtt_;
             this.ipaddress = ipaddress_;
+        }
+    }
+
+    /// <summary>
+    /// Sends a STUN request to a TURN server over UDP and reads its answer.
+    /// </summary>
+    public class TEST_TURN_UDP
+    {
+        /// <summary>
+        /// host is the server as "stun://ip:port".
+        /// </summary>
+        public async Task<SMessage> SendRequest(SMessage request, string host)
+        {
+            Uri server = new Uri(host);
+            using (UdpClient UDPSocket = new UdpClient(server.Host, server.Port))
+            {
+                byte[] data = request.Serialize();
+                await UDPSocket.SendAsync(data, data.Length);
+
+                UdpReceiveResult response = await UDPSocket.ReceiveAsync();
+                using (MemoryStream stream = new MemoryStream(response.Buffer))
+                {
+                    return new SMessage(stream);
+                }
+            }
         }
     }
 }

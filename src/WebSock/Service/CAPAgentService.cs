@@ -11,6 +11,8 @@ using pilot_agent.NetworkTests.SFU;
 using pilot_agent.NetworkTests.SIP;
 using System.Threading.Tasks;
 using System.Linq;
+using Logger = ApplicationLogger.Logger;
+using LogLevel = ApplicationLogger.LogLevel;
 
 namespace pilot_agent.WebSock.Service
 {
@@ -62,7 +64,7 @@ namespace pilot_agent.WebSock.Service
                     }
                     Send(Util.GetTransportMessage(obj.msgIdentifier, messagetype.SessionStarted, null));
                 }
-                else if (obj.msgType == (int)messagetype.EndSession)
+                else if (obj.msgType == (int)messagetype.StopSession)
                 {
                     if (IsUserExist_Request(obj, (messagetype)obj.msgType))
                     {
@@ -78,7 +80,7 @@ namespace pilot_agent.WebSock.Service
                         }
                     }
                 }
-                else if (obj.msgType == (int)messagetype.TestRequest)
+                else if (obj.msgType == (int)messagetype.StartTest)
                 {
                     if (IsUserExist_Request(obj, (messagetype)obj.msgType))
                     {
@@ -98,7 +100,7 @@ namespace pilot_agent.WebSock.Service
                         Logger.WriteLog("Worldwide Connectivity Test Jobs Count :" + JobProcess.lstTestJobs.Count, LogLevel.Info);
                     }
                 }
-                else if (obj.msgType == (int)messagetype.StopTest)
+                else if (obj.msgType == (int)messagetype.StopSingleTest)
                 {
                     if (IsUserExist_Request(obj, (messagetype)obj.msgType))
                     {
@@ -166,7 +168,7 @@ namespace pilot_agent.WebSock.Service
 
                     Logger.WriteLog("Finish - Stop Test Request Processing Finished:" + reqIdentifier + " Already Started For User:" + ID, LogLevel.Info);
                 }
-                else if (JobProcess.lstTestJobs[reqIdentifier].pState == ProcessingState.NotStarted)
+                else if (JobProcess.lstTestJobs[reqIdentifier].pState == ProcessingState.Pending)
                 {
                     JobProcess.lstTestJobs.Remove(reqIdentifier);
                     Logger.WriteLog("Finish - Stop Test Request Processing Finished:" + reqIdentifier + " Forcefull Test Stopped For User:" + ID, LogLevel.Info);

@@ -4,7 +4,6 @@ using System.Net;
 using System.Security.Cryptography.X509Certificates;
 using WebSocketSharp.Server;
 using pilot_agent.WebSock.Interface;
-using pilot_agent.WebSock.Model;
 using System.Collections.Generic;
 using pilot_agent.Model;
 
