@@ -225,15 +225,17 @@ namespace pilot_agent.WebSock.Service
         {
             try
             {
+                // The report below gives the message a new msgIdentifier, so the job's key is kept.
+                string jobIdentifier = objDequeued.data.msgIdentifier;
                 ExecuteTests(objDequeued.data);
                 CheckForTestsCompletion(objDequeued.data);
 
-                if (JobProcess.lstTestJobs[objDequeued.data.msgIdentifier].pState != ProcessingState.InProcess_NoResponseRequired)
+                if (JobProcess.lstTestJobs[jobIdentifier].pState != ProcessingState.InProcess_NoResponseRequired)
                 {
                     Send(Util.GetTransportMessage(objDequeued.data, ID));
                 }
 
-                JobProcess.lstTestJobs.Remove(objDequeued.data.msgIdentifier);
+                JobProcess.lstTestJobs.Remove(jobIdentifier);
 
                 Logger.WriteLog("Processing completed for Test:" + objDequeued.data.msgIdentifier + " For User ID:" + objDequeued.UserID + ". Job Finished.", LogLevel.Info);
                 Logger.WriteLog("Worldwide Connectivity Test Jobs Count :" + JobProcess.lstTestJobs.Count, LogLevel.Info);
@@ -344,6 +346,10 @@ namespace pilot_agent.WebSock.Service
                         else if (message.tests[iTestCounter].protocol.ToLower() == "tls" && message.tests[iTestCounter].type.ToLower() == "sip")
                         {
                             Perform_SIP_TLS(message.tests[iTestCounter].hostname, message.tests[iTestCounter].ports[iPortsCounter]);
+                        }
+                        else if ((message.tests[iTestCounter].protocol.ToLower() == "http" || message.tests[iTestCounter].protocol.ToLower() == "https") && message.tests[iTestCounter].type.ToLower() == "sip")
+                        {
+                            Perform_SIP_RDD_HTTP_HTTPs(message.tests[iTestCounter].hostname, message.tests[iTestCounter].ports[iPortsCounter], message.tests[iTestCounter].protocol);
                         }
                         else
                         {
