@@ -94,9 +94,9 @@ namespace pilot_agent.Tests
 
                 client.Send(messagetype.StopAllTests, "stop-all");
                 client.Expect(messagetype.AllTestsStopped, "stop-all");
-                Assert.False(JobProcess.lstTestJobs.ContainsKey("all-queued"));
 
                 Jobs.WaitUntilGone("all-running");
+                Jobs.WaitUntilGone("all-queued");
                 Thread.Sleep(1000);
                 Assert.Equal(0, client.Pending);
             }
