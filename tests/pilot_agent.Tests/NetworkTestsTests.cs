@@ -1,7 +1,5 @@
 using System.Net.Sockets;
-using System.Threading;
 using pilot_agent.Model;
-using pilot_agent.NetworkTests;
 using Xunit;
 
 namespace pilot_agent.Tests
@@ -58,15 +56,12 @@ namespace pilot_agent.Tests
         [Fact]
         public void StopSingleTest_StopsQueued_RefusesRunningAndFinished()
         {
-            int deadPort = AgentFixture.FreePort(SocketType.Dgram, ProtocolType.Udp);
             using (AgentClient client = new AgentClient(agent.Url))
             {
                 client.StartSession();
                 client.StartTest("single-finished", "wss", "udp", "127.0.0.1", 1);
                 client.Expect(messagetype.TestReport, "single-finished");
-                client.StartTest("single-running", "sip", "udp", "127.0.0.1", deadPort);
-                client.StartTest("single-queued", "sip", "udp", "127.0.0.1", deadPort);
-                Jobs.WaitForState("single-running", ProcessingState.InProcess);
+                Jobs.StartRunningAndQueued(client, "single");
 
                 client.Send(messagetype.StopSingleTest, "stop-queued", "single-queued");
                 client.Expect(messagetype.SingleTestStopped, "stop-queued");
@@ -75,30 +70,22 @@ namespace pilot_agent.Tests
                 client.Send(messagetype.StopSingleTest, "stop-finished", "single-finished");
                 client.Expect(messagetype.StopFailed_AlreadyProcessed, "stop-finished");
 
-                Jobs.WaitUntilGone("single-running");
-                Thread.Sleep(1000);
-                Assert.Equal(0, client.Pending);
+                Jobs.AssertNoReportUntilGone(client, "single-running");
             }
         }
 
         [Fact]
         public void StopAllTests_DropsTheUsersJobs()
         {
-            int deadPort = AgentFixture.FreePort(SocketType.Dgram, ProtocolType.Udp);
             using (AgentClient client = new AgentClient(agent.Url))
             {
                 client.StartSession();
-                client.StartTest("all-running", "sip", "udp", "127.0.0.1", deadPort);
-                client.StartTest("all-queued", "sip", "udp", "127.0.0.1", deadPort);
-                Jobs.WaitForState("all-running", ProcessingState.InProcess);
+                Jobs.StartRunningAndQueued(client, "all");
 
                 client.Send(messagetype.StopAllTests, "stop-all");
                 client.Expect(messagetype.AllTestsStopped, "stop-all");
 
-                Jobs.WaitUntilGone("all-running");
-                Jobs.WaitUntilGone("all-queued");
-                Thread.Sleep(1000);
-                Assert.Equal(0, client.Pending);
+                Jobs.AssertNoReportUntilGone(client, "all-running", "all-queued");
             }
         }
     }

@@ -77,13 +77,10 @@ namespace pilot_agent.Tests
         [Fact]
         public void ClientThatDisconnects_IsForgottenAndItsQueuedJobsSkipped()
         {
-            int deadPort = AgentFixture.FreePort(System.Net.Sockets.SocketType.Dgram, System.Net.Sockets.ProtocolType.Udp);
             using (AgentClient client = new AgentClient(agent.Url))
             {
                 client.StartSession();
-                client.StartTest("gone-running", "sip", "udp", "127.0.0.1", deadPort);
-                client.StartTest("gone-queued", "sip", "udp", "127.0.0.1", deadPort);
-                Jobs.WaitForState("gone-running", ProcessingState.InProcess);
+                Jobs.StartRunningAndQueued(client, "gone");
             }
             Jobs.Wait(() => CommsService.lstConnUsers.Count == 0);
             Jobs.WaitUntilGone("gone-queued");
@@ -92,6 +89,29 @@ namespace pilot_agent.Tests
 
     static class Jobs
     {
+        /// <summary>
+        /// Queues PREFIX-running and PREFIX-queued, SIP over UDP to a port with nothing behind it
+        /// (some seconds each), and waits until the first runs.
+        /// </summary>
+        public static void StartRunningAndQueued(AgentClient client, string prefix)
+        {
+            int deadPort = AgentFixture.FreePort(System.Net.Sockets.SocketType.Dgram, System.Net.Sockets.ProtocolType.Udp);
+            client.StartTest(prefix + "-running", "sip", "udp", "127.0.0.1", deadPort);
+            client.StartTest(prefix + "-queued", "sip", "udp", "127.0.0.1", deadPort);
+            WaitForState(prefix + "-running", ProcessingState.InProcess);
+        }
+
+        /// <summary>
+        /// Waits until the jobs are done, then checks that no message came for them.
+        /// </summary>
+        public static void AssertNoReportUntilGone(AgentClient client, params string[] msgIdentifiers)
+        {
+            foreach (string msgIdentifier in msgIdentifiers)
+                WaitUntilGone(msgIdentifier);
+            Thread.Sleep(1000);
+            Assert.Equal(0, client.Pending);
+        }
+
         public static void WaitForState(string msgIdentifier, ProcessingState state)
         {
             JobBO job;
