@@ -1,5 +1,11 @@
+using System;
+using System.Net;
 using System.Net.Sockets;
+using System.Threading.Tasks;
 using pilot_agent.Model;
+using pilot_agent.NetworkTests.SFU;
+using pilot_agent.NetworkTests.SIP;
+using pilot_agent.NetworkTests.STUN_TURN;
 using Xunit;
 
 namespace pilot_agent.Tests
@@ -51,6 +57,38 @@ namespace pilot_agent.Tests
             portdata result = RunTest("dead-1", "turn", "tcp", "127.0.0.1", deadPort);
             Assert.Equal("no response", result.status);
             Assert.Equal(0, result.rtt);
+        }
+
+        [Fact]
+        public void ServerThatNeverAnswers_EndsEachTestWithinItsTimeout()
+        {
+            using (UdpClient silentUdp = new UdpClient(new IPEndPoint(IPAddress.Loopback, 0)))
+            {
+                TcpListener silentTcp = new TcpListener(IPAddress.Loopback, 0);
+                silentTcp.Start();
+                try
+                {
+                    int udpPort = ((IPEndPoint)silentUdp.Client.LocalEndPoint).Port;
+                    int tcpPort = ((IPEndPoint)silentTcp.LocalEndpoint).Port;
+                    // SIP over TLS and TURN over TCP read synchronously, so they run off this thread.
+                    Task<SFU_Test_Result> sfu = new TEST_SFU_UDP().ExecuteTest("127.0.0.1", udpPort);
+                    Task<SIP_Test_Result> sipUdp = new TEST_SIP_UDP().ExecuteTest("127.0.0.1", udpPort);
+                    Task<SIP_Test_Result> sipTls = Task.Run(() => new TEST_SIP_TLS().ExecuteTest("127.0.0.1", tcpPort));
+                    Task<SMessage> turnUdp = new TEST_TURN_UDP().SendRequest(new SMessage(), "stun://127.0.0.1:" + udpPort);
+                    Task<SMessage> turnTcp = Task.Run(() => new TEST_TURN_TCP_TLS().ExecuteTest(new SMessage(), "stun://127.0.0.1:" + tcpPort));
+
+                    Assert.True(Task.WaitAll(new Task[] { sfu, sipUdp, sipTls }, 15000), "a test still waits for its answer");
+                    Assert.Equal("no response", sfu.Result.output);
+                    Assert.Equal("no response", sipUdp.Result.output);
+                    Assert.Equal("no response", sipTls.Result.output);
+                    Assert.Throws<AggregateException>(() => turnUdp.Wait(15000));
+                    Assert.Throws<AggregateException>(() => turnTcp.Wait(15000));
+                }
+                finally
+                {
+                    silentTcp.Stop();
+                }
+            }
         }
 
         [Fact]

@@ -13,6 +13,8 @@ namespace pilot_agent.NetworkTests.SFU
     /// </summary>
     public class TEST_SFU_UDP
     {
+        private const int RequestTimeout = 3000;
+
         /// <summary>
         /// It triggers the SFU + UDP communication to remote server
         /// </summary>
@@ -45,8 +47,8 @@ namespace pilot_agent.NetworkTests.SFU
                     Byte[] data_toServer = Encoding.Default.GetBytes(RequestParam);
                     await UDPSocket.SendAsync(data_toServer, data_toServer.Length);
 
-                    // Wait async for response
-                    UdpReceiveResult UDPResponseWait = await UDPSocket.ReceiveAsync();
+                    // Wait async for response; a timeout throws into the catch below
+                    UdpReceiveResult UDPResponseWait = await STUN_TURN.Helpers.AwaitWithTimeout(UDPSocket.ReceiveAsync(), RequestTimeout);
 
                     DateTime dTime_RTTRevTime = DateTime.Now;
                     TimeSpan span = dTime_RTTRevTime - dTime_SendTime;

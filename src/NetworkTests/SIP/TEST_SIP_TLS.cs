@@ -17,6 +17,7 @@ namespace pilot_agent.NetworkTests.SIP
     /// </summary>
     public class TEST_SIP_TLS
     {
+        private const int RequestTimeout = 3000;
         private string targetHostName;
 
         public async Task<SIP_Test_Result> ExecuteTest(string Hostname, int Port)
@@ -38,6 +39,7 @@ namespace pilot_agent.NetworkTests.SIP
         async Task<SIP_Test_Result> SendRequest_SIP_TLS(string RemoteServer, int RemotePort)
         {
             SIP_Test_Result objsip_test_result = new SIP_Test_Result();
+            TcpClient client = null;
 
             try
             {
@@ -47,7 +49,10 @@ namespace pilot_agent.NetworkTests.SIP
                 string passPhrase = "CERT_PASSPHRASE_PLACEHOLDER";
                 string IPAddr = string.Empty;
                 string port = String.Empty;
-                TcpClient client = new TcpClient(RemoteServer, RemotePort);
+                client = new TcpClient(RemoteServer, RemotePort);
+                // The handshake and the reply are read synchronously, so a silent server ends in
+                // the catch below instead of blocking the job worker.
+                client.ReceiveTimeout = RequestTimeout;
 
                 // The socket's local address and port go into the OPTIONS packet, so this must run
                 // after connecting.
@@ -123,6 +128,8 @@ namespace pilot_agent.NetworkTests.SIP
             catch (Exception ex)
             {
                 Logger.WriteLog("(SIP_TLS) Error while connecting. Remote Server:" + RemoteServer + " Error:" + ex.Message, LogLevel.ERROR);
+                if (client != null)
+                    client.Close();
                 return new SIP_Test_Result("no response", 0.00, System.String.Empty);
             }
         }

@@ -14,6 +14,8 @@ namespace pilot_agent.NetworkTests.SIP
     /// </summary>
     public class TEST_SIP_UDP
     {
+        private const int RequestTimeout = 3000;
+
         /// <summary>
         /// Execute testing for SIP with UDP.
         /// </summary>
@@ -65,8 +67,8 @@ namespace pilot_agent.NetworkTests.SIP
                     Byte[] data_toServer = Encoding.Default.GetBytes(strMessage);
                     UDPSocket.Send(data_toServer, data_toServer.Length);
 
-                    // Wait async for response
-                    UdpReceiveResult UDPResponseWait = await UDPSocket.ReceiveAsync();
+                    // Wait async for response; a timeout throws into the catch below
+                    UdpReceiveResult UDPResponseWait = await STUN_TURN.Helpers.AwaitWithTimeout(UDPSocket.ReceiveAsync(), RequestTimeout);
                     double rtt = (DateTime.Now - dTime_SendTime).TotalMilliseconds;
 
                     using (MemoryStream objStream = new MemoryStream(UDPResponseWait.Buffer))

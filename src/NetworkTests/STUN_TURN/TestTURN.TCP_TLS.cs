@@ -9,6 +9,8 @@ namespace pilot_agent.NetworkTests.STUN_TURN
     /// </summary>
     public class TEST_TURN_TCP_TLS
     {
+        private const int RequestTimeout = 3000;
+
         /// <summary>
         /// host is the server as "stun://ip:port".
         /// </summary>
@@ -18,6 +20,8 @@ namespace pilot_agent.NetworkTests.STUN_TURN
             using (TcpClient client = new TcpClient())
             {
                 await client.ConnectAsync(server.Host, server.Port);
+                // The answer is read synchronously; a silent server makes the read throw.
+                client.ReceiveTimeout = RequestTimeout;
                 NetworkStream stream = client.GetStream();
 
                 byte[] data = request.Serialize();

@@ -33,6 +33,8 @@ namespace pilot_agent.NetworkTests.STUN_TURN
     /// </summary>
     public class TEST_TURN_UDP
     {
+        private const int RequestTimeout = 3000;
+
         /// <summary>
         /// host is the server as "stun://ip:port".
         /// </summary>
@@ -44,7 +46,7 @@ namespace pilot_agent.NetworkTests.STUN_TURN
                 byte[] data = request.Serialize();
                 await UDPSocket.SendAsync(data, data.Length);
 
-                UdpReceiveResult response = await UDPSocket.ReceiveAsync();
+                UdpReceiveResult response = await Helpers.AwaitWithTimeout(UDPSocket.ReceiveAsync(), RequestTimeout);
                 using (MemoryStream stream = new MemoryStream(response.Buffer))
                 {
                     return new SMessage(stream);
