@@ -75,6 +75,21 @@ namespace pilot_agent.Tests
         }
 
         [Fact]
+        public void StartTest_WithoutProtocolOrHost_ReportsWithoutWaiting()
+        {
+            using (AgentClient client = new AgentClient(agent.Url))
+            {
+                client.StartSession();
+                var noProtocol = new { ip = "127.0.0.1", type = "sfu", protocol = (string)null, ports = new[] { new { port = 1 } } };
+                var noHost = new { hostname = (string)null, type = "sip", protocol = "udp", ports = new[] { new { port = 1 } } };
+                client.SendText(Newtonsoft.Json.JsonConvert.SerializeObject(new { msgType = (int)messagetype.StartTest, msgIdentifier = "nulls-1", tests = new object[] { noProtocol, noHost } }));
+                messagebo report = client.Expect(messagetype.TestReport, "nulls-1", 20000);
+                Assert.Equal("invalid test command", Assert.Single(report.tests[0].ports).status);
+                Assert.Equal("no response", Assert.Single(report.tests[1].ports).status);
+            }
+        }
+
+        [Fact]
         public void ClientThatDisconnects_IsForgottenAndItsQueuedJobsSkipped()
         {
             using (AgentClient client = new AgentClient(agent.Url))

@@ -321,7 +321,11 @@ namespace pilot_agent.WebSock.Service
                 {
                     for (int iPortsCounter = 0; iPortsCounter < message.tests[iTestCounter].ports.Count; iPortsCounter++)
                     {
-                        if (message.tests[iTestCounter].protocol.ToLower() == "udp" && message.tests[iTestCounter].type.ToLower() == "turn")
+                        if (message.tests[iTestCounter].protocol == null || message.tests[iTestCounter].type == null)
+                        {
+                            message.tests[iTestCounter].ports[iPortsCounter].status = "invalid test command";
+                        }
+                        else if (message.tests[iTestCounter].protocol.ToLower() == "udp" && message.tests[iTestCounter].type.ToLower() == "turn")
                         {
                             Perform_TURN_UDP(message.tests[iTestCounter].ip, message.tests[iTestCounter].ports[iPortsCounter]);
                         }
@@ -429,6 +433,7 @@ namespace pilot_agent.WebSock.Service
             {
                 Logger.WriteLog(ex.Message, LogLevel.Error);
                 Logger.WriteException(ex);
+                pdata.status = "no response";
             }
         }
 
@@ -539,6 +544,7 @@ namespace pilot_agent.WebSock.Service
             {
                 Logger.WriteLog(ex.Message, LogLevel.Error);
                 Logger.WriteException(ex);
+                pdata.status = "no response";
             }
 
             Logger.WriteLog("*** End SFU + UDP Test For IP:" + ip + " Port:" + pdata.port + " User ID:" + ID + " ****", LogLevel.Info);
@@ -636,6 +642,7 @@ namespace pilot_agent.WebSock.Service
             {
                 Logger.WriteLog(ex.Message, LogLevel.Error);
                 Logger.WriteException(ex);
+                pdata.status = "no response";
             }
 
             Logger.WriteLog("*** End SIP + UDP Test For IP:" + ip + " Port:" + pdata.port + " response:" + pdata.status + " rtt:" + pdata.rtt + " ip address:" + pdata.publicip + " User ID:" + ID + " ****", LogLevel.Info);
@@ -725,6 +732,7 @@ namespace pilot_agent.WebSock.Service
             {
                 Logger.WriteLog(ex.Message, LogLevel.Error);
                 Logger.WriteException(ex);
+                pdata.status = "no response";
             }
             Logger.WriteLog("*** End SIP + TLS Test For IP:" + ip + " Port:" + pdata.port + " response:" + pdata.status + " rtt:" + pdata.rtt + " ip address:" + pdata.publicip + " User ID:" + ID + " ****", LogLevel.Info);
         }
@@ -811,6 +819,7 @@ namespace pilot_agent.WebSock.Service
             {
                 Logger.WriteLog(ex.Message, LogLevel.Error);
                 Logger.WriteException(ex);
+                pdata.status = "no response";
             }
 
             Logger.WriteLog("*** End SIP + RDD (Protocol:" + protocol + ". Test For IP:" + ip + " Port:" + pdata.port + " response:" + pdata.status + " rtt:" + pdata.rtt + " ip address:" + pdata.publicip + " User ID:" + ID + " ****", LogLevel.Info);
@@ -929,6 +938,7 @@ namespace pilot_agent.WebSock.Service
             {
                 Logger.WriteLog(ex.Message, LogLevel.Error);
                 Logger.WriteException(ex);
+                pdata.status = "no response";
             }
 
             Logger.WriteLog("*** End TURN + UDP Test For IP:" + ip + " Port:" + pdata.port + " response:" + pdata.status + " rtt:" + pdata.rtt + " ip address:" + pdata.publicip + " User ID:" + ID + " ****", LogLevel.Info);
