@@ -235,7 +235,7 @@ namespace pilot_agent.Model
             string sipMessage = string.Empty;
             try
             {
-                sipMessage = "OPTIONS sip:" + RemoteParty + "; SIP/2.0" + Environment.NewLine;
+                sipMessage = "OPTIONS sip:" + RemoteParty + " SIP/2.0" + Environment.NewLine;
                 // The branch, tag and Call-ID values are fixed, so every probe carries the same
                 // values.
                 sipMessage = sipMessage + "Via: SIP/2.0/UDP " + LocalParty + ";branch=z9hG4bK268426673" + Environment.NewLine;
@@ -270,7 +270,7 @@ namespace pilot_agent.Model
             string sipMessage = string.Empty;
             try
             {
-                sipMessage = "OPTIONS sip:" + RemoteParty + "; SIP/2.0" + Environment.NewLine;
+                sipMessage = "OPTIONS sip:" + RemoteParty + " SIP/2.0" + Environment.NewLine;
                 sipMessage = sipMessage + "Via: SIP/2.0/TLS " + LocalParty + ";branch=z9hG4bK268426673" + Environment.NewLine;
                 sipMessage = sipMessage + "Max-Forwards: 70" + Environment.NewLine;
                 sipMessage = sipMessage + "From: <sip:" + LocalParty + ">;tag=712761364" + Environment.NewLine;
