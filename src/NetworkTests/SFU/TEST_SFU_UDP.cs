@@ -21,7 +21,7 @@ namespace pilot_agent.NetworkTests.SFU
         /// <param name="IPAddresss">Remote IP Address</param>
         /// <param name="Port">Port</param>
         /// <returns></returns>
-        public async Task<pilot_agent.NetworkTests.SFU.SFU_Test_Result> ExecuteTest(string IPAddresss, int Port)
+        public async Task<SFU_Test_Result> ExecuteTest(string IPAddresss, int Port)
         {
             // The fixed payload is sent as-is, and the reply is checked against PONG below.
             return await SendRequest_SFU(IPAddresss, Port, "<SFU_PING_TOKEN>" );
@@ -34,9 +34,8 @@ namespace pilot_agent.NetworkTests.SFU
         /// <param name="Port"></param>
         /// <param name="RequestParam"></param>
         /// <returns></returns>
-        private async Task<pilot_agent.NetworkTests.SFU.SFU_Test_Result> SendRequest_SFU(string IPAddresss, int Port, string RequestParam)
+        private async Task<SFU_Test_Result> SendRequest_SFU(string IPAddresss, int Port, string RequestParam)
         {
-            pilot_agent.NetworkTests.SFU.SFU_Test_Result objTestResult = new pilot_agent.NetworkTests.SFU.SFU_Test_Result();
             try
             {
                 // The clock starts before the socket is created, so the rtt includes socket setup
@@ -54,7 +53,7 @@ namespace pilot_agent.NetworkTests.SFU
                     TimeSpan span = dTime_RTTRevTime - dTime_SendTime;
                     // The rtt is rounded to five decimal places, so 12.3456789 ms becomes
                     // 12.34568.
-                    double rtt = System.Math.Round(span.TotalMilliseconds, 5);
+                    double rtt = Math.Round(span.TotalMilliseconds, 5);
                     // A zero or negative span can occur if the system clock moves between the two
                     // readings. Both branches log the start and end times, and the case tag shows
                     // which branch ran.
@@ -73,11 +72,11 @@ namespace pilot_agent.NetworkTests.SFU
                         string response = Encoding.Default.GetString(objStream.ToArray());
                         if (response == null)
                         {
-                            return new pilot_agent.NetworkTests.SFU.SFU_Test_Result("invalid response", 0);
+                            return new SFU_Test_Result("invalid response", 0);
                         }
                         else if (response.Trim().ToUpper() == "PONG")
                         {
-                            return new pilot_agent.NetworkTests.SFU.SFU_Test_Result("ok", rtt);
+                            return new SFU_Test_Result("ok", rtt);
                         }
                     }
                 }
@@ -87,12 +86,12 @@ namespace pilot_agent.NetworkTests.SFU
                 Logger.WriteLog(exc.Message, LogLevel.WARN);
                 Logger.WriteException(exc);
                 // Socket, send and receive errors all end up here as "no response" with zero rtt.
-                return new pilot_agent.NetworkTests.SFU.SFU_Test_Result("no response", 0);
+                return new SFU_Test_Result("no response", 0);
             }
 
             // This is reached when a reply arrives but is not PONG, and it reports "invalid
             // response" with zero rtt.
-            return new pilot_agent.NetworkTests.SFU.SFU_Test_Result("invalid response", 0);
+            return new SFU_Test_Result("invalid response", 0);
             
         }
     }

@@ -30,7 +30,6 @@ namespace pilot_agent.NetworkTests.SIP
 
         async Task<SIP_Test_Result> SendRequest_Hub_HTTP_HTTPs(string RemoteServer, int RemotePort, string Protocol)
         {
-            SIP_Test_Result objsip_test_result = new SIP_Test_Result();
             try
             {
                 //test http request
@@ -66,7 +65,7 @@ namespace pilot_agent.NetworkTests.SIP
             {
                 Logger.WriteLog("(SIP_HTTP_HTTPs) Error while connecting. Remote Server:" + RemoteServer + " Error:" + ex.Message, LogLevel.ERROR);
                 Logger.WriteException(ex);
-                return new SIP_Test_Result("no response", 0.00, System.String.Empty);
+                return new SIP_Test_Result("no response", 0.00, String.Empty);
             }
         }
 

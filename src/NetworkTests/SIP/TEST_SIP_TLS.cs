@@ -38,7 +38,6 @@ namespace pilot_agent.NetworkTests.SIP
 
         async Task<SIP_Test_Result> SendRequest_SIP_TLS(string RemoteServer, int RemotePort)
         {
-            SIP_Test_Result objsip_test_result = new SIP_Test_Result();
             TcpClient client = null;
 
             try
@@ -109,7 +108,7 @@ namespace pilot_agent.NetworkTests.SIP
                     catch (Exception ex) { }
 
                     if (result == null)
-                        return new SIP_Test_Result("invalid response", 0.00, System.String.Empty);
+                        return new SIP_Test_Result("invalid response", 0.00, String.Empty);
 
                     // Matched ignoring case and surrounding whitespace.
                     if (result.Trim().ToLower().Contains("200 alive"))
@@ -119,7 +118,7 @@ namespace pilot_agent.NetworkTests.SIP
                     }
                     else
                     {
-                        return new SIP_Test_Result("invalid response", 0.00, System.String.Empty);
+                        return new SIP_Test_Result("invalid response", 0.00, String.Empty);
                     }
                 }
 
@@ -130,7 +129,7 @@ namespace pilot_agent.NetworkTests.SIP
                 Logger.WriteLog("(SIP_TLS) Error while connecting. Remote Server:" + RemoteServer + " Error:" + ex.Message, LogLevel.ERROR);
                 if (client != null)
                     client.Close();
-                return new SIP_Test_Result("no response", 0.00, System.String.Empty);
+                return new SIP_Test_Result("no response", 0.00, String.Empty);
             }
         }
 

@@ -22,7 +22,7 @@ namespace pilot_agent.NetworkTests.SIP
         /// <param name="Hostname"></param>
         /// <param name="Port"></param>
         /// <returns></returns>
-        public async Task<pilot_agent.NetworkTests.SIP.SIP_Test_Result> ExecuteTest(string Hostname, int Port)
+        public async Task<SIP_Test_Result> ExecuteTest(string Hostname, int Port)
         {
             try
             {
@@ -35,7 +35,7 @@ namespace pilot_agent.NetworkTests.SIP
             {
                 // Resolution errors and probe errors give the same result: "no response" with zero
                 // rtt and an empty address.
-                return new pilot_agent.NetworkTests.SIP.SIP_Test_Result("no response", 0, string.Empty);
+                return new SIP_Test_Result("no response", 0, string.Empty);
             }
         }
 
@@ -45,9 +45,8 @@ namespace pilot_agent.NetworkTests.SIP
         /// <param name="RemoteServer"></param>
         /// <param name="RemotePort"></param>
         /// <returns></returns>
-        private async Task<pilot_agent.NetworkTests.SIP.SIP_Test_Result> SendRequest_SIP_UDP(string RemoteServer, int RemotePort)
+        private async Task<SIP_Test_Result> SendRequest_SIP_UDP(string RemoteServer, int RemotePort)
         {
-            pilot_agent.NetworkTests.SIP.SIP_Test_Result objTestResult = new pilot_agent.NetworkTests.SIP.SIP_Test_Result();
             try
             {
                 // The clock starts before the socket is created, so the measured time includes
@@ -60,9 +59,9 @@ namespace pilot_agent.NetworkTests.SIP
                     string IP = string.Empty;
                     string Port = string.Empty;
 
-                    Model.Util.ExtractData_Endpoint(((IPEndPoint)UDPSocket.Client.LocalEndPoint).ToString(), ref IP, ref Port);
+                    Util.ExtractData_Endpoint(UDPSocket.Client.LocalEndPoint.ToString(), ref IP, ref Port);
 
-                    string strMessage = Model.Util.GenerateSIPOptionsPacket_UDP(RemoteServer, IP, Port);
+                    string strMessage = Util.GenerateSIPOptionsPacket_UDP(RemoteServer, IP, Port);
 
                     Byte[] data_toServer = Encoding.Default.GetBytes(strMessage);
                     UDPSocket.Send(data_toServer, data_toServer.Length);
@@ -76,7 +75,7 @@ namespace pilot_agent.NetworkTests.SIP
                         string response = Encoding.Default.GetString(objStream.ToArray());
                         if (response == null)
                         {
-                            return new pilot_agent.NetworkTests.SIP.SIP_Test_Result("invalid response", 0, string.Empty);
+                            return new SIP_Test_Result("invalid response", 0, string.Empty);
                         }
                         // The match ignores case and can appear anywhere in the reply, so any
                         // reply containing "200 alive" counts as a success.
@@ -84,17 +83,17 @@ namespace pilot_agent.NetworkTests.SIP
                         {
                             // Only a successful result carries the rtt and the probed address. All
                             // other outcomes report zero and an empty string.
-                            return new pilot_agent.NetworkTests.SIP.SIP_Test_Result("ok", rtt, RemoteServer);
+                            return new SIP_Test_Result("ok", rtt, RemoteServer);
                         }
-                        return new pilot_agent.NetworkTests.SIP.SIP_Test_Result("invalid response", 0, string.Empty);
+                        return new SIP_Test_Result("invalid response", 0, string.Empty);
                     }
                 }
             }
             catch (Exception Exc_)
             {
-                ApplicationLogger.Logger.WriteLog("(SIP_UDP) Error while connecting. Remote Server:" + RemoteServer + " Error:" + Exc_.Message, LogLevel.WARN);
-                ApplicationLogger.Logger.WriteException(Exc_);
-                return new pilot_agent.NetworkTests.SIP.SIP_Test_Result("no response", 0, string.Empty);
+                Logger.WriteLog("(SIP_UDP) Error while connecting. Remote Server:" + RemoteServer + " Error:" + Exc_.Message, LogLevel.WARN);
+                Logger.WriteException(Exc_);
+                return new SIP_Test_Result("no response", 0, string.Empty);
             }
         }
     }
