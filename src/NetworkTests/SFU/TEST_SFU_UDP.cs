@@ -4,7 +4,6 @@ using System;
 using System.Text;
 using System.Threading.Tasks;
 using System.Net.Sockets;
-using System.IO;
 
 namespace pilot_agent.NetworkTests.SFU
 {
@@ -67,17 +66,14 @@ namespace pilot_agent.NetworkTests.SFU
                         Logger.WriteLog("*** SFU + UDP Test For IP:" + IPAddresss + " Port:" + Port.ToString() + " rtt calculation (case-1-TMS):" + rtt.ToString() + " Test Start Time:" + Util.GetTime_Log(dTime_SendTime) + " Test End Time:" + Util.GetTime_Log(dTime_RTTRevTime), LogLevel.INFO);
                     }
                     
-                    using (MemoryStream objStream = new MemoryStream(UDPResponseWait.Buffer))
+                    string response = Encoding.Default.GetString(UDPResponseWait.Buffer);
+                    if (response == null)
                     {
-                        string response = Encoding.Default.GetString(objStream.ToArray());
-                        if (response == null)
-                        {
-                            return new SFU_Test_Result("invalid response", 0);
-                        }
-                        else if (response.Trim().ToUpper() == "PONG")
-                        {
-                            return new SFU_Test_Result("ok", rtt);
-                        }
+                        return new SFU_Test_Result("invalid response", 0);
+                    }
+                    else if (response.Trim().ToUpper() == "PONG")
+                    {
+                        return new SFU_Test_Result("ok", rtt);
                     }
                 }
             }

@@ -4,7 +4,6 @@ using System.Net;
 using System.Net.Sockets;
 using System.Threading.Tasks;
 using pilot_agent.Model;
-using System.IO;
 using ApplicationLogger;
 
 namespace pilot_agent.NetworkTests.SIP
@@ -70,23 +69,20 @@ namespace pilot_agent.NetworkTests.SIP
                     UdpReceiveResult UDPResponseWait = await STUN_TURN.Helpers.AwaitWithTimeout(UDPSocket.ReceiveAsync(), RequestTimeout);
                     double rtt = (DateTime.Now - dTime_SendTime).TotalMilliseconds;
 
-                    using (MemoryStream objStream = new MemoryStream(UDPResponseWait.Buffer))
+                    string response = Encoding.Default.GetString(UDPResponseWait.Buffer);
+                    if (response == null)
                     {
-                        string response = Encoding.Default.GetString(objStream.ToArray());
-                        if (response == null)
-                        {
-                            return new SIP_Test_Result("invalid response", 0, string.Empty);
-                        }
-                        // The match ignores case and can appear anywhere in the reply, so any
-                        // reply containing "200 alive" counts as a success.
-                        if (response.Trim().ToLower().Contains("200 alive"))
-                        {
-                            // Only a successful result carries the rtt and the probed address. All
-                            // other outcomes report zero and an empty string.
-                            return new SIP_Test_Result("ok", rtt, RemoteServer);
-                        }
                         return new SIP_Test_Result("invalid response", 0, string.Empty);
                     }
+                    // The match ignores case and can appear anywhere in the reply, so any
+                    // reply containing "200 alive" counts as a success.
+                    if (response.Trim().ToLower().Contains("200 alive"))
+                    {
+                        // Only a successful result carries the rtt and the probed address. All
+                        // other outcomes report zero and an empty string.
+                        return new SIP_Test_Result("ok", rtt, RemoteServer);
+                    }
+                    return new SIP_Test_Result("invalid response", 0, string.Empty);
                 }
             }
             catch (Exception Exc_)
