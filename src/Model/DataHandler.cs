@@ -62,7 +62,7 @@ namespace pilot_agent.Model
         /// Every new message is stamped with the running agent's version. The report path below
         /// sets it again before sending.
         /// </summary>
-        public string version = pilot_agent.frmPilotAgent.AppVersion;
+        public string version = frmPilotAgent.AppVersion;
     }
 
     [Serializable]
@@ -132,12 +132,12 @@ namespace pilot_agent.Model
         /// null tests argument keeps the empty list, so "tests" serializes as []. If serialization
         /// fails, the result is an empty string.
         /// </summary>
-        public static string GetTransportMessage(string reqIdentifier, messagetype msgType, List<pilot_agent.Model.testexec> tests)
+        public static string GetTransportMessage(string reqIdentifier, messagetype msgType, List<testexec> tests)
         {
             string resultObj = string.Empty;
             try
             {
-                pilot_agent.Model.messagebo objResp = new pilot_agent.Model.messagebo();
+                messagebo objResp = new messagebo();
                 objResp.msgType = (int)msgType;
                 objResp.reqIdentifier = reqIdentifier;
                 objResp.msgIdentifier = Guid.NewGuid().ToString();
@@ -147,7 +147,7 @@ namespace pilot_agent.Model
                     objResp.tests = tests;
                 }
 
-                resultObj = Newtonsoft.Json.JsonConvert.SerializeObject(objResp, Newtonsoft.Json.Formatting.Indented);
+                resultObj = JsonConvert.SerializeObject(objResp, Formatting.Indented);
                 Logger.WriteLog("****** Response Message To Send:" + resultObj, LogLevel.INFO);
                 return resultObj;
             }
@@ -186,13 +186,13 @@ namespace pilot_agent.Model
             string resultObj = string.Empty;
             try
             {
-                obj.msgType = (int)pilot_agent.Model.messagetype.TestReport;
+                obj.msgType = (int)messagetype.TestReport;
                 // This must run before the next line, because the reply has to point at the
                 // request's own identifier before that identifier is replaced.
                 obj.reqIdentifier = obj.msgIdentifier;
                 obj.msgIdentifier = Guid.NewGuid().ToString();
-                obj.version = pilot_agent.frmPilotAgent.AppVersion;
-                resultObj = Newtonsoft.Json.JsonConvert.SerializeObject(obj, Newtonsoft.Json.Formatting.Indented);
+                obj.version = frmPilotAgent.AppVersion;
+                resultObj = JsonConvert.SerializeObject(obj, Formatting.Indented);
                 Logger.WriteLog("Sending Data To User ID: " + UserID + " Data:"+ resultObj, LogLevel.INFO);
                 return resultObj;
             }
@@ -251,7 +251,7 @@ namespace pilot_agent.Model
                 sipMessage = sipMessage + "Allow-Events: talk, hold, conference, refer" + Environment.NewLine;
                 sipMessage = sipMessage + "Supported: 100rel, timer, path, replaces" + Environment.NewLine;
                 sipMessage = sipMessage + "Content-Length: 0" + Environment.NewLine;
-                sipMessage = sipMessage + Environment.NewLine; ;
+                sipMessage = sipMessage + Environment.NewLine;
             }
             catch (Exception obj_)
             {
@@ -284,7 +284,7 @@ namespace pilot_agent.Model
                 sipMessage = sipMessage + "Allow-Events: talk, hold, conference, refer" + Environment.NewLine;
                 sipMessage = sipMessage + "Supported: 100rel, timer, path, replaces" + Environment.NewLine;
                 sipMessage = sipMessage + "Content-Length: 0" + Environment.NewLine;
-                sipMessage = sipMessage + Environment.NewLine; ;
+                sipMessage = sipMessage + Environment.NewLine;
             }
             catch (Exception obj_)
             {
