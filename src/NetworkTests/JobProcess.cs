@@ -153,7 +153,7 @@ namespace pilot_agent.NetworkTests
                 BlockingSleep = bSleep;
                 NormalSleep = nSleep;
             }
-            catch (Exception ex) { string str1 = ex.Message; }
+            catch (Exception) { }
         }
         /// <summary>
         /// Polls until an item arrives or bRunning turns false. Because bRunning is taken by ref,
@@ -176,7 +176,7 @@ namespace pilot_agent.NetworkTests
                     Thread.Sleep(this.NormalSleep);
                 }
             }
-            catch (Exception ex) { string str1 = ex.Message; }
+            catch (Exception) { }
             return objjob;
         }
     }

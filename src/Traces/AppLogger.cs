@@ -39,7 +39,7 @@ namespace pilot_agent.Traces
                     Logger.NoOfLogFiles = 30;
                     Logger.ActivateOptions();
                 }
-                catch (Exception ex1) { string str1 = ex1.Message; }
+                catch (Exception) { }
 
                 #endregion
 
@@ -61,10 +61,10 @@ namespace pilot_agent.Traces
             {
                 // ToShortDateString follows the current culture. Slashes are replaced because they
                 // cannot appear in a folder name, and other separators are left as they are.
-                var str1 = "rainbow-pilot-agent-traces-" + DateTime.Now.ToShortDateString();
-                str1 = str1.Replace('/' , '_');
+                var folderName = "rainbow-pilot-agent-traces-" + DateTime.Now.ToShortDateString();
+                folderName = folderName.Replace('/' , '_');
 
-                DestDirectory = DestDirectory + @"\" + str1;
+                DestDirectory = DestDirectory + @"\" + folderName;
                 if (!Directory.Exists(DestDirectory))
                     Directory.CreateDirectory(DestDirectory);
 
