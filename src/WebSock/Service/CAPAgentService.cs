@@ -501,7 +501,7 @@ namespace pilot_agent.WebSock.Service
                     {
                         if (obj.output == "ok")
                         {
-                            avgValue += Convert.ToDouble(Math.Round(obj.rtt, 5));
+                            avgValue += Math.Round(obj.rtt, 5);
                             successfulAttempts++;
 
                             isAtleastOneIterationSucceeded = true;
@@ -609,7 +609,7 @@ namespace pilot_agent.WebSock.Service
                     {
                         if (obj.output == "ok")
                         {
-                            avgValue += Convert.ToDouble(Math.Round(obj.rtt, 3));
+                            avgValue += Math.Round(obj.rtt, 3);
                             successfulAttempts++;
                             pdata.publicip = obj.ipaddress;
                             isAtleastOneIterationSucceeded = true;
@@ -699,7 +699,7 @@ namespace pilot_agent.WebSock.Service
                     {
                         if (obj.output == "ok")
                         {
-                            avgValue += Convert.ToDouble(Math.Round(obj.rtt, 3));
+                            avgValue += Math.Round(obj.rtt, 3);
                             successfulAttempts++;
                             pdata.publicip = obj.ipaddress;
                             isAtleastOneIterationSucceeded = true;
@@ -786,7 +786,7 @@ namespace pilot_agent.WebSock.Service
                     {
                         if (obj.output == "ok")
                         {
-                            avgValue += Convert.ToDouble(Math.Round(obj.rtt, 3));
+                            avgValue += Math.Round(obj.rtt, 3);
                             successfulAttempts++;
                             pdata.publicip = obj.ipaddress;
                             isAtleastOneIterationSucceeded = true;
@@ -905,7 +905,7 @@ namespace pilot_agent.WebSock.Service
                     {
                         if (obj.output == "ok")
                         {
-                            avgValue += Convert.ToDouble(Math.Round(obj.rtt, 3));
+                            avgValue += Math.Round(obj.rtt, 3);
                             successfulAttempts++;
                             pdata.publicip = obj.ipaddress;
                             isAtleastOneIterationSucceeded = true;
