@@ -43,7 +43,7 @@ namespace pilot_agent.NetworkTests.STUN_TURN
         {
             get
             {
-                return (AttributeType)(ushort)((data[0] << 8) | data[1]);
+                return (AttributeType)((data[0] << 8) | data[1]);
             }
             protected set
             {
@@ -54,7 +54,7 @@ namespace pilot_agent.NetworkTests.STUN_TURN
 
         }
         /// <summary>
-        /// The unpadded value length as stored in the header. AttrbiuteLength is the whole buffer,
+        /// The unpadded value length as stored in the header. AttributeLength is the whole buffer,
         /// header and padding included.
         /// </summary>
         public ushort Length
@@ -69,7 +69,7 @@ namespace pilot_agent.NetworkTests.STUN_TURN
                 data[3] = (byte)(value & 0xFF);
             }
         }
-        public ushort AttrbiuteLength
+        public ushort AttributeLength
         {
             get
             {
@@ -100,7 +100,7 @@ namespace pilot_agent.NetworkTests.STUN_TURN
         }
         public override string ToString()
         {
-            return $"{(AttributeType)this.Type} {this.Length} bytes: {string.Join(",", this.Variable.Select(v => v.ToString("X2")))}";
+            return $"{this.Type} {this.Length} bytes: {string.Join(",", this.Variable.Select(v => v.ToString("X2")))}";
         }
 
 

@@ -26,7 +26,7 @@ namespace pilot_agent.NetworkTests.STUN_TURN
             for (int readed = 0; readed < header.Length;)
             {
                 var attribute = new SAttribute(stream, this);
-                readed += attribute.AttrbiuteLength;
+                readed += attribute.AttributeLength;
                 attributes.Add(attribute);
             }
         }
