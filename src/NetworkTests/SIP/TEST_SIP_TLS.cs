@@ -77,12 +77,12 @@ namespace pilot_agent.NetworkTests.SIP
                     //make SIP OPTIONS
                     var testStartTimeStamp = DateTime.Now;
 
-                    string cseq = Util.GenerateSIPOptionsPacket_TLS(RemoteServer, IPAddr, port);
+                    string sipMessage = Util.GenerateSIPOptionsPacket_TLS(RemoteServer, IPAddr, port);
 
-                    byte[] messsage = Encoding.Default.GetBytes(cseq);
+                    byte[] message = Encoding.Default.GetBytes(sipMessage);
                     StreamReader reader = new StreamReader(sstream);
 
-                    sstream.Write(messsage);
+                    sstream.Write(message);
 
                     Logger.WriteLog("(SIP_TLS) OPTIONS Packet Sent:" + RemoteServer + " Port:" + RemotePort.ToString(), LogLevel.INFO);
 
