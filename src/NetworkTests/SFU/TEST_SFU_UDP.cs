@@ -12,8 +12,6 @@ namespace pilot_agent.NetworkTests.SFU
     /// </summary>
     public class TEST_SFU_UDP
     {
-        private const int RequestTimeout = 3000;
-
         /// <summary>
         /// It triggers the SFU + UDP communication to remote server
         /// </summary>
@@ -46,7 +44,7 @@ namespace pilot_agent.NetworkTests.SFU
                     await UDPSocket.SendAsync(data_toServer, data_toServer.Length);
 
                     // Wait async for response; a timeout throws into the catch below
-                    UdpReceiveResult UDPResponseWait = await STUN_TURN.Helpers.AwaitWithTimeout(UDPSocket.ReceiveAsync(), RequestTimeout);
+                    UdpReceiveResult UDPResponseWait = await STUN_TURN.Helpers.AwaitWithTimeout(UDPSocket.ReceiveAsync(), STUN_TURN.Helpers.RequestTimeout);
 
                     DateTime dTime_RTTRevTime = DateTime.Now;
                     TimeSpan span = dTime_RTTRevTime - dTime_SendTime;

@@ -17,7 +17,6 @@ namespace pilot_agent.NetworkTests.SIP
     /// </summary>
     public class TEST_SIP_TLS
     {
-        private const int RequestTimeout = 3000;
         private string targetHostName;
 
         public async Task<SIP_Test_Result> ExecuteTest(string Hostname, int Port)
@@ -51,7 +50,7 @@ namespace pilot_agent.NetworkTests.SIP
                 client = new TcpClient(RemoteServer, RemotePort);
                 // The handshake and the reply are read synchronously, so a silent server ends in
                 // the catch below instead of blocking the job worker.
-                client.ReceiveTimeout = RequestTimeout;
+                client.ReceiveTimeout = STUN_TURN.Helpers.RequestTimeout;
 
                 // The socket's local address and port go into the OPTIONS packet, so this must run
                 // after connecting.

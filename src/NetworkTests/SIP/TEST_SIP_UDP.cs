@@ -13,8 +13,6 @@ namespace pilot_agent.NetworkTests.SIP
     /// </summary>
     public class TEST_SIP_UDP
     {
-        private const int RequestTimeout = 3000;
-
         /// <summary>
         /// Execute testing for SIP with UDP.
         /// </summary>
@@ -66,7 +64,7 @@ namespace pilot_agent.NetworkTests.SIP
                     UDPSocket.Send(data_toServer, data_toServer.Length);
 
                     // Wait async for response; a timeout throws into the catch below
-                    UdpReceiveResult UDPResponseWait = await STUN_TURN.Helpers.AwaitWithTimeout(UDPSocket.ReceiveAsync(), RequestTimeout);
+                    UdpReceiveResult UDPResponseWait = await STUN_TURN.Helpers.AwaitWithTimeout(UDPSocket.ReceiveAsync(), STUN_TURN.Helpers.RequestTimeout);
                     double rtt = (DateTime.Now - dTime_SendTime).TotalMilliseconds;
 
                     string response = Encoding.Default.GetString(UDPResponseWait.Buffer);

@@ -9,8 +9,6 @@ namespace pilot_agent.NetworkTests.STUN_TURN
     /// </summary>
     public class TEST_TURN_TCP_TLS
     {
-        private const int RequestTimeout = 3000;
-
         /// <summary>
         /// host is the server as "stun://ip:port".
         /// </summary>
@@ -21,7 +19,7 @@ namespace pilot_agent.NetworkTests.STUN_TURN
             {
                 await client.ConnectAsync(server.Host, server.Port);
                 // The answer is read synchronously; a silent server makes the read throw.
-                client.ReceiveTimeout = RequestTimeout;
+                client.ReceiveTimeout = Helpers.RequestTimeout;
                 NetworkStream stream = client.GetStream();
 
                 byte[] data = request.Serialize();

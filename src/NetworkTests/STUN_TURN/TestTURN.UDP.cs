@@ -33,8 +33,6 @@ namespace pilot_agent.NetworkTests.STUN_TURN
     /// </summary>
     public class TEST_TURN_UDP
     {
-        private const int RequestTimeout = 3000;
-
         /// <summary>
         /// host is the server as "stun://ip:port".
         /// </summary>
@@ -46,7 +44,7 @@ namespace pilot_agent.NetworkTests.STUN_TURN
                 byte[] data = request.Serialize();
                 await UDPSocket.SendAsync(data, data.Length);
 
-                UdpReceiveResult response = await Helpers.AwaitWithTimeout(UDPSocket.ReceiveAsync(), RequestTimeout);
+                UdpReceiveResult response = await Helpers.AwaitWithTimeout(UDPSocket.ReceiveAsync(), Helpers.RequestTimeout);
                 using (MemoryStream stream = new MemoryStream(response.Buffer))
                 {
                     return new SMessage(stream);

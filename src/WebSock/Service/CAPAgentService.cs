@@ -22,7 +22,7 @@ namespace pilot_agent.WebSock.Service
     public class CAPAgentService : WebSocketBehavior
     {
         private readonly object objLock = new object();
-        private const int RequestTimeout = 3000;
+        private const int RequestTimeout = Helpers.RequestTimeout;
 
         /// <summary>
         /// Processing any received request string from the Websocket
